@@ -89,7 +89,10 @@ namespace EclipseExtended {
             }
 
             new ContentPacks().Init();
+
+            CommandHelper.AddToConsoleWhenReady();
         }
+        [ConCommand(commandName = "set_eclipse_level", helpText = "Sets a survivor's eclipse level. Usage: set_eclipse_level <survivor> <level>")]
         public static void CCSetEclipseLevel(ConCommandArgs args) {
             string survivorCommandArg = args.GetArgString(0).ToLower();
 
