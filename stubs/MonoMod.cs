@@ -36,14 +36,13 @@ namespace MonoMod.Cil
         public Instruction Target;
     }
 
-    /// <summary>A position between two instructions of the body: Next stands after it, Prev before.</summary>
+    /// <summary>A position between two instructions of the body; Prev is the one before it.</summary>
     public class ILCursor
     {
         public ILCursor(ILContext context) => Context = context;
 
         public ILContext Context { get; }
         public int Index { get; set; }
-        public Instruction Next => Index < Context.Instrs.Count ? Context.Instrs[Index] : null;
         public Instruction Prev => Index > 0 ? Context.Instrs[Index - 1] : null;
 
         /// <summary>Moves to the first run of instructions from here on that the predicates match in turn: before it, or after it.</summary>

@@ -457,7 +457,6 @@ namespace RoR2
     public struct Wave
     {
         public float amplitude;
-        public float frequency;
     }
 
     public class FlickerLight : MonoBehaviour
@@ -520,16 +519,7 @@ namespace RoR2
 
     public class DirectorSpawnRequest
     {
-        public SpawnCard spawnCard;
-        public DirectorPlacementRule placementRule;
-        public Xoroshiro128Plus rng;
-
-        public DirectorSpawnRequest(SpawnCard spawnCard, DirectorPlacementRule placementRule, Xoroshiro128Plus rng)
-        {
-            this.spawnCard = spawnCard;
-            this.placementRule = placementRule;
-            this.rng = rng;
-        }
+        public DirectorSpawnRequest(SpawnCard spawnCard, DirectorPlacementRule placementRule, Xoroshiro128Plus rng) { }
     }
 
     public class DirectorPlacementRule

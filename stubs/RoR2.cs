@@ -56,9 +56,9 @@ namespace RoR2
 
     public static class ColorCatalog
     {
-        public enum ColorIndex { None, HardDifficulty }
+        public enum ColorIndex { HardDifficulty }
 
-        public static Color GetColor(ColorIndex colorIndex) => colorIndex == ColorIndex.HardDifficulty ? new Color(0.94f, 0.36f, 0.31f) : Color.white;
+        public static Color GetColor(ColorIndex colorIndex) => new Color(0.94f, 0.36f, 0.31f);
     }
 
     public class Language
@@ -357,7 +357,7 @@ namespace RoR2
 
     public enum ItemTag { Any }
 
-    public enum ItemTier { Tier1, Tier2, Tier3, Lunar, Boss, NoTier }
+    public enum ItemTier { NoTier }
 
     public class ItemDef : ScriptableObject
     {

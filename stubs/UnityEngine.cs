@@ -86,7 +86,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (!transform.parent || transform.parent.gameObject.activeInHierarchy);
         /// <summary>Active in a scene: its behaviours get Awake, OnEnable and OnDisable.</summary>
@@ -222,9 +221,7 @@ namespace UnityEngine
         public override string name { get => gameObject.name; set => gameObject.name = value; }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
 
         internal void Wake()
         {
@@ -270,7 +267,7 @@ namespace UnityEngine
         public Quaternion rotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent { get => parentTransform; set => SetParent(value); }
+        public Transform parent => parentTransform;
         public Transform root => parentTransform ? parentTransform.root : this;
         public int childCount => children.Count;
         public Vector3 up => rotation * Vector3.up;

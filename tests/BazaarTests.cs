@@ -28,7 +28,7 @@ namespace EclipseExtended.Tests
             for (int i = 0; i < 3; i++) Child(store.transform, "LunarShop/LunarTable/LunarShopTerminal" + i, typeof(PurchaseInteraction));
             Child(store.transform, "HOLDER: Store Platforms/ShopkeeperPosition/SpawnShopkeeperTrigger");
             Transform baseLight = Child(store.transform, "HOLDER: Lights/Base Light", typeof(FlickerLight), typeof(Light));
-            baseLight.GetComponent<FlickerLight>().sinWaves = new[] { new Wave { amplitude = 1f, frequency = 2f } };
+            baseLight.GetComponent<FlickerLight>().sinWaves = new[] { new Wave { amplitude = 1f } };
             foreach (string cauldron in new[] { "WhiteToGreen", "GreenToRed" })
             {
                 Child(store.transform, $"CauldronShop/LunarCauldron, {cauldron}/mdlBazaarCauldron/LunarCauldronMesh/Liquid");
