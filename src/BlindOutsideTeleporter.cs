@@ -138,6 +138,9 @@ namespace EclipseExtended
             RoR2Application.onFixedUpdate -= RoR2Application_onFixedUpdate;
             On.RoR2.CharacterBody.RecalculateStats -= CharacterBody_RecalculateStats;
             CharacterBody.onBodyDestroyGlobal -= CharacterBody_onBodyDestroyGlobal;
+            // With the hook gone, recalculating lifts the vision cap of those still blinded.
+            foreach (CharacterBody body in blindedAllies)
+                body.MarkAllStatsDirty();
             blindedAllies = null;
         }
 

@@ -83,8 +83,8 @@ namespace EclipseExtended
 
                     master = body.master;
 
-                    // Reading index 0 assumes the master has at least one AI component.
-                    if (master && master.aiComponents[0])
+                    // A master without AI components leaves baseAi unset, so the boss never teleports.
+                    if (master && master.aiComponents.Length > 0 && master.aiComponents[0])
                         baseAi = master.aiComponents[0];
                 }
             }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using BepInEx;
 using BepInEx.Configuration;
 using EntityStates.Heretic;
@@ -25,6 +26,10 @@ namespace EclipseExtended
 		public static GameObject FinalStandEffect;
 
 		public static Color materialColor = Color.black;
+
+		private static Material brokenOverlayMaterial;
+
+		private static readonly Dictionary<Material, Material> brokenRendererMaterials = new Dictionary<Material, Material>();
 
 		public override string Description => $"Enemy Final Stand Duration: <style=cIsHealth>+{finalStandDuration}s</style>";
 
@@ -82,12 +87,17 @@ namespace EclipseExtended
 			orig.Invoke(self);
 			if (self.body)
 			{
-				Material material = UnityEngine.Object.Instantiate<Material>(SpawnState.overlayMaterial);
-				material.SetColor("_TintColor", materialColor);
-				material.SetFloat("_ExternalAlpha", 0.9f);
-				material.mainTexture = CharacterModel.ghostMaterial.mainTexture;
-				// Adds the dark overlay only while the broken buff is present; it is rebuilt on
-				// each overlay update.
+				// The overlay material is made once and reused by every later update.
+				Material material = brokenOverlayMaterial;
+				if (!material)
+				{
+					material = brokenOverlayMaterial = UnityEngine.Object.Instantiate<Material>(SpawnState.overlayMaterial);
+					material.SetColor("_TintColor", materialColor);
+					material.SetFloat("_ExternalAlpha", 0.9f);
+					material.mainTexture = CharacterModel.ghostMaterial.mainTexture;
+				}
+				// Adds the dark overlay only while the broken buff is present; the overlay list is
+				// rebuilt on each overlay update.
 				this.UpdateTempOverlay(material, self.body.HasBuff(BrokenBuff), self);
 			}
 		}
@@ -96,8 +106,12 @@ namespace EclipseExtended
 		{
 			if (self.visibility == VisibilityLevel.Visible && !ignoreOverlays && self.body && self.body.HasBuff(BrokenBuff))
 			{
-				Material material = UnityEngine.Object.Instantiate<Material>(defaultMaterial);
-				material.SetFloat("_ExternalAlpha", 0.5f);
+				// One faded copy per default material, made once and reused.
+				if (!brokenRendererMaterials.TryGetValue(defaultMaterial, out Material material))
+				{
+					material = brokenRendererMaterials[defaultMaterial] = UnityEngine.Object.Instantiate<Material>(defaultMaterial);
+					material.SetFloat("_ExternalAlpha", 0.5f);
+				}
 				// Space for the tinted copy of the default material followed by the active
 				// overlays.
 				int num = ignoreOverlays ? 0 : self.activeOverlayCount;

@@ -70,7 +70,7 @@ namespace EclipseExtended
 
             if (newAvailable && component)
             {
-                if (component.mainStateType.stateType == typeof(Duplicating))
+                if (component.state is Duplicating)
                 {
                     return;
                 }

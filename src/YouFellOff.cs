@@ -20,7 +20,7 @@ namespace EclipseExtended
         /// A value of -1 means no falloff applied to the last hit, and the damage colour is left
         /// unchanged.
         /// </summary>
-        public static float lastRecievedFalloffFactor;
+        public static float lastRecievedFalloffFactor = -1f;
 
         public override string Description => "Ally Damage Over Range: <style=cIsHealth>-50%</style>";
 

@@ -586,6 +586,7 @@ namespace RoR2
     {
         public EntityStates.SerializableEntityStateType initialStateType;
         public EntityStates.SerializableEntityStateType mainStateType;
+        public EntityStates.EntityState state;
     }
 
     public class ShopTerminalBehavior : MonoBehaviour
