@@ -22,13 +22,13 @@ namespace EclipseExtended
             // after Eclipse8.
             if (Run.instance.selectedDifficulty >= DifficultyIndex.Eclipse1)
             {
-                CharacterBody cache = GetComponent<CharacterBody>();
+                CharacterBody body = GetComponent<CharacterBody>();
                 // Acts as a floor: a body already at or above 1400 base health keeps its own
                 // health and level scaling untouched.
-                if (cache.baseMaxHealth < 1400f)
+                if (body.baseMaxHealth < 1400f)
                 {
-                    cache.baseMaxHealth = 1400f;
-                    cache.levelMaxHealth = 420;
+                    body.baseMaxHealth = 1400f;
+                    body.levelMaxHealth = 420;
                 }
             }
 

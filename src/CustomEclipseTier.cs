@@ -128,7 +128,7 @@ namespace EclipseExtended
                 }
             }
 
-            newIndex = (DifficultyIndex)((int)newIndex + 1);
+            newIndex = newIndex + 1;
 
             DifficultyAPI.difficultyDefinitions[newIndex] = difficulty;
             return newIndex;

@@ -73,9 +73,8 @@ namespace EclipseExtended {
 
             SetHooks();
 
-            // The first custom tier chains onto difficulty index 10, taken as the highest built-in
-            // eclipse level.
-            DifficultyIndex eclipseDifficultyTier = (DifficultyIndex)10;
+            // The first custom tier chains onto Eclipse 8, the highest built-in eclipse level.
+            DifficultyIndex previousEclipseDifficultyIndex = DifficultyIndex.Eclipse8;
             for (int i = 0; i < customEclipseTiers.Length; i++) { // Initialize custom eclipse tiers
                 CustomEclipseTier tierInstance = (CustomEclipseTier)Activator.CreateInstance(customEclipseTiers[i]);
                 // Tiers are numbered from 9 upward in array order. Example: the eight entries
@@ -84,8 +83,8 @@ namespace EclipseExtended {
                 tierInstance.Init();
                 // Each tier remembers the index of the tier before it; the descriptions built in
                 // RuleDef_FromDifficulty depend on this chain.
-                tierInstance.PreviousEclipseDifficultyIndex = eclipseDifficultyTier;
-                eclipseDifficultyTier = tierInstance.EclipseDifficultyIndex;
+                tierInstance.PreviousEclipseDifficultyIndex = previousEclipseDifficultyIndex;
+                previousEclipseDifficultyIndex = tierInstance.EclipseDifficultyIndex;
             }
 
             new ContentPacks().Init();
@@ -186,17 +185,17 @@ namespace EclipseExtended {
                             // are hidden.
                             var newHorizontalLayout = Instantiate(templateHorizontalLayout, medalPanel);
                             for (int i = 0; i < newHorizontalLayout.transform.childCount; i++) {
-                                var row = newHorizontalLayout.transform.GetChild(i);
+                                var medal = newHorizontalLayout.transform.GetChild(i);
                                 if (i < customEclipseTierInstances.Count) {
                                     CustomEclipseTier tierInstance = customEclipseTierInstances[i];
-                                    var medalDisplay = row.GetComponent<EclipseDifficultyMedalDisplay>();
+                                    var medalDisplay = medal.GetComponent<EclipseDifficultyMedalDisplay>();
                                     medalDisplay.eclipseLevel = tierInstance.Tier;
                                     medalDisplay.completeSprite = tierInstance.GoldEclipseIcon;
                                     medalDisplay.incompleteSprite = tierInstance.EclipseIcon;
                                     medalDisplay.unearnedSprite = tierInstance.UnearnedEclipseIcon;
                                     medalDisplay.Refresh();
                                 } else {
-                                    row.gameObject.SetActive(false);
+                                    medal.gameObject.SetActive(false);
                                 }
                             }
                         }
@@ -232,8 +231,8 @@ namespace EclipseExtended {
 
                 // Add to Run Rule Menu
                 if (customEclipseTierInstances[i].EclipseDifficultyIndex == (DifficultyIndex)11) {
-                    var eclipseDifficultyIndex1 = customEclipseTierInstances[i].EclipseDifficultyIndex;
-                    var choice = ruleDef.AddChoice(eclipseDifficultyIndex1.ToString(), null, false);
+                    var difficultyIndex = customEclipseTierInstances[i].EclipseDifficultyIndex;
+                    var choice = ruleDef.AddChoice(difficultyIndex.ToString(), null, false);
                     if (difficultyDef.foundIconSprite) {
                         choice.sprite = difficultyDef.iconSprite;
                     } else {
@@ -242,9 +241,9 @@ namespace EclipseExtended {
                     choice.tooltipNameToken = difficultyDef.nameToken;
                     choice.tooltipNameColor = difficultyDef.color;
                     choice.tooltipBodyToken = difficultyDef.descriptionToken;
-                    choice.difficultyIndex = eclipseDifficultyIndex1;
+                    choice.difficultyIndex = difficultyIndex;
                     choice.serverTag = difficultyDef.serverTag;
-                    choice.excludeByDefault = (int)eclipseDifficultyIndex1 >= DifficultyCatalog.standardDifficultyCount;
+                    choice.excludeByDefault = (int)difficultyIndex >= DifficultyCatalog.standardDifficultyCount;
                 }
             }
 
@@ -259,10 +258,10 @@ namespace EclipseExtended {
                 // Each description starts with the full text of the previous tier, so tier N lists
                 // every modifier from the lower tiers plus its own line. This relies on the tiers
                 // being set up in order in Awake.
-                string desc = Language.GetStringFormatted(DifficultyCatalog.GetDifficultyDef(tierInstance.PreviousEclipseDifficultyIndex).descriptionToken);
-                string str = desc + "<style=cSub>\n<mspace=0.5em>(" + tierInstance.Tier.ToString() + ")</mspace> " + tierInstance.Description + "</style>";
-                str = tierInstance.ModifyDescriptionString(str);
-                LanguageAPI.Add(tierInstance.EclipseDifficultyDef.descriptionToken, str);
+                string previousDescription = Language.GetStringFormatted(DifficultyCatalog.GetDifficultyDef(tierInstance.PreviousEclipseDifficultyIndex).descriptionToken);
+                string description = previousDescription + "<style=cSub>\n<mspace=0.5em>(" + tierInstance.Tier.ToString() + ")</mspace> " + tierInstance.Description + "</style>";
+                description = tierInstance.ModifyDescriptionString(description);
+                LanguageAPI.Add(tierInstance.EclipseDifficultyDef.descriptionToken, description);
                 Main.GroovyLogger.LogInfo("Added Language for Eclipse (" + tierInstance.Tier.ToString() + ")");
             }
 
