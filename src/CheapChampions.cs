@@ -124,9 +124,9 @@ namespace EclipseExtended
                     // A card is converted only when its master's body is a champion. All other
                     // cards go to the never-champion set below.
                     if (!spawnCardToCheapSpawnCard.TryGetValue(characterSpawnCard, out CharacterSpawnCard cheapSpawnCard) &&
-                        characterSpawnCard.prefab && characterSpawnCard.prefab.TryGetComponent(out CharacterMaster component))
+                        characterSpawnCard.prefab && characterSpawnCard.prefab.TryGetComponent(out CharacterMaster master))
                     {
-                        CharacterBody characterBody = component.bodyPrefab ? component.bodyPrefab.GetComponent<CharacterBody>() : null;
+                        CharacterBody characterBody = master.bodyPrefab ? master.bodyPrefab.GetComponent<CharacterBody>() : null;
                         if (characterBody && characterBody.isChampion)
                         {
                             cheapSpawnCard = CreateCheapSpawnCard(characterSpawnCard);

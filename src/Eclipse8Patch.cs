@@ -86,7 +86,7 @@ namespace EclipseExtended
         {
             // Acts only when a run is active at Eclipse 8 or above and the new scene is the
             // bazaar.
-            if (!(Run.instance && (!Run.instance || Run.instance.selectedDifficulty >= DifficultyIndex.Eclipse8)) || (newScene.name != "bazaar")) 
+            if (!(Run.instance && Run.instance.selectedDifficulty >= DifficultyIndex.Eclipse8) || newScene.name != "bazaar")
                 return;
 
             UnityEngine.Object.Instantiate(atmospherePrefab);
@@ -188,11 +188,11 @@ namespace EclipseExtended
             Transform cauldronHolder = storeTransform.Find("CauldronShop");
             if (cauldronHolder)
             {
-                var whiteToGreenCauldron = cauldronHolder.Find(name);
-                if (whiteToGreenCauldron)
+                var cauldron = cauldronHolder.Find(name);
+                if (cauldron)
                 {
                     // add broken cauldron.
-                    var cauldronMesh = whiteToGreenCauldron.transform.Find("mdlBazaarCauldron/LunarCauldronMesh");
+                    var cauldronMesh = cauldron.transform.Find("mdlBazaarCauldron/LunarCauldronMesh");
                     if (cauldronMesh)
                     {
                         // The copy is placed in world space, not under the cauldron, so it
@@ -208,7 +208,7 @@ namespace EclipseExtended
                         }
                     }
 
-                    UnityEngine.Object.Destroy(whiteToGreenCauldron.gameObject);
+                    UnityEngine.Object.Destroy(cauldron.gameObject);
                 }
             }
 

@@ -61,10 +61,10 @@ namespace EclipseExtended
 		/// </summary>
 		public static bool ShouldCombatSquadTriggerDefeatServer(CombatSquad combatSquad)
         {
-            BossGroup finalBossGroup = TeleporterInteraction.instance ? TeleporterInteraction.instance.bossGroup : null;
+            BossGroup teleporterBossGroup = TeleporterInteraction.instance ? TeleporterInteraction.instance.bossGroup : null;
             // True unless this is the teleporter's squad and an extra wave controller exists; in
             // that case it is true only after that wave is defeated.
-            return !(finalBossGroup && combatSquad == finalBossGroup.combatSquad && ExtraBossWaveController.instance) || ExtraBossWaveController.instance.waveDefeatedServer;
+            return !(teleporterBossGroup && combatSquad == teleporterBossGroup.combatSquad && ExtraBossWaveController.instance) || ExtraBossWaveController.instance.waveDefeatedServer;
         }
 
 		private void CombatSquad_FixedUpdate(ILContext il)

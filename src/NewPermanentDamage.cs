@@ -36,7 +36,7 @@ namespace EclipseExtended
 
 			// Matches the game's check that the damaged body is on team 1 and then the difficulty
 			// constant it is compared against.
-			bool num = c.TryGotoNext(MoveType.After,
+			bool found = c.TryGotoNext(MoveType.After,
 				x => x.MatchLdarg(0),
 				x => x.MatchLdfld<HealthComponent>("body"),
 				x => x.MatchCallvirt<CharacterBody>("get_teamComponent"),
@@ -48,15 +48,13 @@ namespace EclipseExtended
 				x => x.MatchLdcI4(out _)
 				);
 
-            if (num)
+            if (found)
             {
-				int eclipseIndex = (int)EclipseDifficultyIndex;
-
                 // Steps back onto the matched constant load and replaces it with this tier's
                 // index, leaving the comparison itself as it is.
                 c.Index--;
                 c.Remove();
-				c.Emit(OpCodes.Ldc_I4, eclipseIndex);
+				c.Emit(OpCodes.Ldc_I4, (int)EclipseDifficultyIndex);
             }
 
             

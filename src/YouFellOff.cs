@@ -92,10 +92,10 @@ namespace EclipseExtended
                 {
                     // Single-target impact projectiles measure from the attacker, not the
                     // projectile. Other inflictors measure from the inflictor itself.
-                    var inflictorOut = damageInfo.inflictor && !damageInfo.inflictor.GetComponent<RoR2.Projectile.ProjectileSingleTargetImpact>() ? damageInfo.inflictor : damageInfo.attacker;
-                    if (inflictorOut)
+                    var damageOrigin = damageInfo.inflictor && !damageInfo.inflictor.GetComponent<RoR2.Projectile.ProjectileSingleTargetImpact>() ? damageInfo.inflictor : damageInfo.attacker;
+                    if (damageOrigin)
                     {
-                        float distance = Vector3.Distance(inflictorOut.transform.position, damageInfo.position);
+                        float distance = Vector3.Distance(damageOrigin.transform.position, damageInfo.position);
                         var falloff = CalcFalloffFactor(distance);
                         damageInfo.damage *= falloff;
                         // The stored factor feeds DamageColor_FindColor. It only holds for the hit
