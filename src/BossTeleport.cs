@@ -40,10 +40,10 @@ namespace EclipseExtended
 
         private void CharacterBody_onBodyStartGlobal(CharacterBody body)
         {
-            // Items are granted only on the server; the check above requires an inventory because
+            // Items are granted only on the server; the check below requires an inventory because
             // GiveItem needs one.
             if (!NetworkServer.active) return;
-            if (body && body.inventory && body )
+            if (body && body.inventory)
             { if (body.isChampion)
                 {
                     if (body.teamComponent)
@@ -114,7 +114,7 @@ namespace EclipseExtended
                                 spawnCard.hullSize = body.hullClassification;
                                 spawnCard.nodeGraphType = body.isFlying ? MapNodeGroup.GraphType.Air : MapNodeGroup.GraphType.Ground;
                                 spawnCard.prefab = helperPrefab;
-                                GameObject gameObject = DirectorCore.instance.TrySpawnObject(new DirectorSpawnRequest(spawnCard,
+                                GameObject helperObject = DirectorCore.instance.TrySpawnObject(new DirectorSpawnRequest(spawnCard,
                                 new DirectorPlacementRule
                                 {
                                     placementMode = DirectorPlacementRule.PlacementMode.Approximate,
@@ -122,23 +122,23 @@ namespace EclipseExtended
                                     minDistance = 30f,
                                     maxDistance = 50f
                                 }, RoR2Application.rng));
-                                if (gameObject)
+                                if (helperObject)
                                 {
-                                    Vector3 teleportPosition = gameObject.transform.position;
+                                    Vector3 teleportPosition = helperObject.transform.position;
 
                                     Debug.Log("BossEclipseTeleport teleport for " + body.name);
 
                                     TeleportHelper.TeleportBody(body, teleportPosition);
 
-                                    GameObject networkInstance = Run.instance.GetTeleportEffectPrefab(body.gameObject);
-                                    if (networkInstance)
+                                    GameObject teleportEffectPrefab = Run.instance.GetTeleportEffectPrefab(body.gameObject);
+                                    if (teleportEffectPrefab)
                                     {
-                                        EffectManager.SimpleEffect(networkInstance, teleportPosition, Quaternion.identity, true);
+                                        EffectManager.SimpleEffect(teleportEffectPrefab, teleportPosition, Quaternion.identity, true);
                                     }
                                     // The spawned helper only marks a position and is removed
                                     // straight after use; the card is destroyed whether or not
                                     // placement worked.
-                                    Destroy(gameObject);
+                                    Destroy(helperObject);
                                 }
                                 Destroy(spawnCard);
                             }

@@ -115,17 +115,17 @@ namespace EclipseExtended
                 baseLight.GetComponent<FlickerLight>().sinWaves[0].amplitude = -1;
                 baseLight.GetComponent<Light>().intensity *= 0.6f;
 
-                foreach (var gameObject in root)
+                foreach (var rootObject in root)
                 {
-                    foreach (var light in gameObject.GetComponentsInChildren<Light>())
+                    foreach (var light in rootObject.GetComponentsInChildren<Light>())
                     {
-                        var transform = light.gameObject.transform.parent;
+                        var parentTransform = light.gameObject.transform.parent;
                         // The parent is checked because the light sits under a "BazaarLight1"
                         // object, and its fire and point light are siblings of it.
-                        if (transform && transform.gameObject.name.Contains("BazaarLight1"))
+                        if (parentTransform && parentTransform.gameObject.name.Contains("BazaarLight1"))
                         {
-                            transform.Find("BlueFire").gameObject.SetActive(false);
-                            transform.Find("Point Light").gameObject.SetActive(false);
+                            parentTransform.Find("BlueFire").gameObject.SetActive(false);
+                            parentTransform.Find("Point Light").gameObject.SetActive(false);
                         }
                     }
                 }
@@ -155,8 +155,7 @@ namespace EclipseExtended
                 // for them; anything spawned later is not caught.
                 yield return new WaitForEndOfFrame();
 
-                var componentsInChildren = lunarTable.GetComponentsInChildren<PurchaseInteraction>();
-                foreach (var interaction in componentsInChildren)
+                foreach (var interaction in lunarTable.GetComponentsInChildren<PurchaseInteraction>())
                 {
                     interaction.gameObject.SetActive(false);
                 }

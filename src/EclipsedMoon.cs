@@ -41,7 +41,7 @@ namespace EclipseExtended
             orig(self, master);
             // Only bodies that already exist are given the effect, and only when the run's
             // difficulty is at or above this tier's eclipse level.
-            if (master.hasBody && !(Run.instance.selectedDifficulty < EclipseDifficultyIndex))
+            if (master.hasBody && Run.instance.selectedDifficulty >= EclipseDifficultyIndex)
             {
                 var body = master.GetBody();
                 var healthComponent = body.healthComponent;
@@ -87,18 +87,18 @@ namespace EclipseExtended
                     rampFog.skyboxStrength.value = 0;
                 }
 
-                postProcess.profile.TryGetSettings(out UnityEngine.Rendering.PostProcessing.ColorGrading someStuff);
-                if (someStuff)
+                postProcess.profile.TryGetSettings(out UnityEngine.Rendering.PostProcessing.ColorGrading colorGrading);
+                if (colorGrading)
                 {
-                    someStuff.tint.overrideState = true;
+                    colorGrading.tint.overrideState = true;
                     // Tint, blue-from-green mix and contrast need overrideState set or their
                     // values are ignored; saturation is set without it.
-                    someStuff.tint.value = 5;
-                    someStuff.mixerBlueOutGreenIn.overrideState = true;
-                    someStuff.mixerBlueOutGreenIn.value = 20;
-                    someStuff.contrast.overrideState = true;
-                    someStuff.contrast.value = 10;
-                    someStuff.saturation.value = 20;
+                    colorGrading.tint.value = 5;
+                    colorGrading.mixerBlueOutGreenIn.overrideState = true;
+                    colorGrading.mixerBlueOutGreenIn.value = 20;
+                    colorGrading.contrast.overrideState = true;
+                    colorGrading.contrast.value = 10;
+                    colorGrading.saturation.value = 20;
                 }
 
                 GameObject sunLight = aestheticStuff.transform.Find("Light Direction/Directional Light (SUN)").gameObject;

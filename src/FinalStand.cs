@@ -49,12 +49,12 @@ namespace EclipseExtended
 			FinalStandEffect = PrefabAPI.InstantiateClone(LegacyLoad<GameObject>("Prefabs/Effects/BearProc"), "FinalStandEffect", false);
 
             GameObject gameObject = FinalStandEffect.transform.Find("TextCamScaler/TextRiser/TextMeshPro").gameObject;
-			RoR2.UI.LanguageTextMeshController component3 = gameObject.GetComponent<RoR2.UI.LanguageTextMeshController>();
+			RoR2.UI.LanguageTextMeshController textController = gameObject.GetComponent<RoR2.UI.LanguageTextMeshController>();
 			FinalStandEffect.transform.Find("Fluff").gameObject.SetActive(false);
 
 			string key = "EFFECT_FINALSTAND_ACTIVATE";
 			string value = "Final Stand!";
-			component3.token = key;
+			textController.token = key;
 			FinalStandEffect.transform.localScale = new Vector3(2f, 2f, 2f);
 
 			LanguageAPI.Add(key, value);
@@ -114,27 +114,27 @@ namespace EclipseExtended
 				}
 				// Space for the tinted copy of the default material followed by the active
 				// overlays.
-				int num = ignoreOverlays ? 0 : self.activeOverlayCount;
+				int materialCount = ignoreOverlays ? 0 : self.activeOverlayCount;
 				if (material)
 				{
-					num++;
+					materialCount++;
 				}
 				// Reuses the shared array sized for this count instead of allocating one for each
 				// renderer.
-				Material[] array = CharacterModel.sharedMaterialArrays[num];
-				int num2 = 0;
+				Material[] materials = CharacterModel.sharedMaterialArrays[materialCount];
+				int materialIndex = 0;
 				if (material)
 				{
-					array[num2++] = material;
+					materials[materialIndex++] = material;
 				}
 				if (!ignoreOverlays)
 				{
 					for (int i = 0; i < self.activeOverlayCount; i++)
 					{
-						array[num2++] = self.currentOverlays[i];
+						materials[materialIndex++] = self.currentOverlays[i];
 					}
 				}
-				renderer.sharedMaterials = array;
+				renderer.sharedMaterials = materials;
 				return;
 			}
 			orig.Invoke(self, renderer, defaultMaterial, ignoreOverlays);
@@ -169,7 +169,7 @@ namespace EclipseExtended
 					// immunity wears off a stack at a time.
 					for (int i = 1; i <= finalStandDuration; i++)
 					{
-						self.body.AddTimedBuff(ImmuneBuff, (float)i);
+						self.body.AddTimedBuff(ImmuneBuff, i);
 					}
 					EffectData effectData = new EffectData
 					{
@@ -202,10 +202,7 @@ namespace EclipseExtended
 			}
 			if (condition)
 			{
-				Material[] currentOverlays = self.currentOverlays;
-				int activeOverlayCount = self.activeOverlayCount;
-				self.activeOverlayCount = activeOverlayCount + 1;
-				currentOverlays[activeOverlayCount] = overlayMaterial;
+				self.currentOverlays[self.activeOverlayCount++] = overlayMaterial;
 			}
 		}
 	}

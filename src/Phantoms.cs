@@ -103,7 +103,7 @@ namespace EclipseExtended
 		private void CharacterMaster_OnBodyDeath(On.RoR2.CharacterMaster.orig_OnBodyDeath orig, CharacterMaster self, CharacterBody body)
         {
 			bool willRevive = false;
-			Quaternion value = (body.coreTransform ?? body.transform).rotation;
+			Quaternion rotation = (body.coreTransform ?? body.transform).rotation;
 			// Only monsters with no extra life of either kind and not already a phantom are
 			// revived; existing extra lives are left to work as usual.
 			if (self.inventory.GetItemCount(Phantom) <= 0 && self.inventory.GetItemCount(RoR2Content.Items.ExtraLife) <= 0 && self.inventory.GetItemCount(DLC1Content.Items.ExtraLifeVoid) <= 0 && self.teamIndex == TeamIndex.Monster)
@@ -119,7 +119,7 @@ namespace EclipseExtended
 
             if (willRevive && NetworkServer.active)
             {
-                self.Respawn(self.deathFootPosition, value);
+                self.Respawn(self.deathFootPosition, rotation);
                 // orig queued the normal delayed extra-life respawn; it is cancelled because
                 // Respawn has already run.
                 self.CancelInvoke("RespawnExtraLife");
@@ -135,10 +135,10 @@ namespace EclipseExtended
 						//Sigh... the lengths one must go through to fix state machine shenanigans
                         entityStateMachine.initialStateType = entityStateMachine.mainStateType;
                     }
-                    ModelLocator component3 = self.bodyInstanceObject.GetComponent<ModelLocator>();
-                    if (component3)
+                    ModelLocator modelLocator = self.bodyInstanceObject.GetComponent<ModelLocator>();
+                    if (modelLocator)
                     {
-                        Transform modelTransform = component3.modelTransform;
+                        Transform modelTransform = modelLocator.modelTransform;
                         if (modelTransform)
                         {
                             foreach (Collider collider in modelTransform.GetComponentsInChildren<Collider>())

@@ -66,11 +66,11 @@ namespace EclipseExtended
         /// </summary>
         private void PurchaseInteraction_SetAvailable(On.RoR2.PurchaseInteraction.orig_SetAvailable orig, PurchaseInteraction self, bool newAvailable)
         {
-            EntityStateMachine component = self.GetComponent<EntityStateMachine>();
+            EntityStateMachine stateMachine = self.GetComponent<EntityStateMachine>();
 
-            if (newAvailable && component)
+            if (newAvailable && stateMachine)
             {
-                if (component.state is Duplicating)
+                if (stateMachine.state is Duplicating)
                 {
                     return;
                 }
@@ -85,10 +85,10 @@ namespace EclipseExtended
 
             // Only the server sets Networkavailable. Clients get the value through the network
             // sync.
-            PurchaseInteraction component = self.GetComponent<PurchaseInteraction>();
-            if (NetworkServer.active && component)
+            PurchaseInteraction purchaseInteraction = self.GetComponent<PurchaseInteraction>();
+            if (NetworkServer.active && purchaseInteraction)
             {
-                component.Networkavailable = true;
+                purchaseInteraction.Networkavailable = true;
             }
         }
 
@@ -100,15 +100,15 @@ namespace EclipseExtended
             // tick.
             if (self.fixedAge >= WaitToBeginScrapping.duration && self.fixedAge < Duplicating.initialDelayDuration && !self.bakeEffectInstance)
             {
-                Transform transform = self.GetComponent<ShopTerminalBehavior>().dropTransform ? self.GetComponent<ShopTerminalBehavior>().dropTransform : self.transform;
-                if (transform)
+                Transform dropTransform = self.GetComponent<ShopTerminalBehavior>().dropTransform ? self.GetComponent<ShopTerminalBehavior>().dropTransform : self.transform;
+                if (dropTransform)
                 {
                     // The drop point is moved for a moment so the effect spawns below and behind
                     // it, then it is put back so later drops still use the right spot.
                     Vector3 offset = new Vector3(0, 2f, 0.35f);
-                    transform.localPosition -= offset;
-                    self.bakeEffectInstance = UnityEngine.Object.Instantiate<GameObject>(PrintingTime.scrapperVfX, transform.position, Util.QuaternionSafeLookRotation(transform.up));
-                    transform.localPosition += offset;
+                    dropTransform.localPosition -= offset;
+                    self.bakeEffectInstance = UnityEngine.Object.Instantiate<GameObject>(PrintingTime.scrapperVfX, dropTransform.position, Util.QuaternionSafeLookRotation(dropTransform.up));
+                    dropTransform.localPosition += offset;
                 }
                 Util.PlaySound(Scrapping.enterSoundString, self.gameObject);
             }
